@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Speech.Recognition;
+
+namespace VoiceAssistant.Server.SpeechToText
+{
+    public class SpeechToTextService
+    {
+        private readonly SpeechRecognitionEngine recognitionService;
+        private readonly List<ISpeechToTextListener> listeners = new List<ISpeechToTextListener>();
+        private Grammar instructions;
+
+        public SpeechToTextService()
+        {
+            recognitionService = new SpeechRecognitionEngine();
+            recognitionService.SpeechRecognized += OnSpeechRecognized;
+        }
+
+        public void AddListener(ISpeechToTextListener listener)
+        {
+            listeners.Add(listener);
+        }
+
+        /// <summary>
+        /// LoadGrammar takes the grammar built by ReloadPhrases, so that must run before Start.
+        /// </summary>
+        public void Start()
+        {
+            recognitionService.SetInputToDefaultAudioDevice();
+            recognitionService.LoadGrammar(instructions);
+            recognitionService.RecognizeAsync(RecognizeMode.Multiple);
+        }
+
+        public void ReloadPhrases (string[] phrases)
+        {
+            instructions = GrammarParser.Parse(phrases);
+            // LoadGrammar adds a grammar to the engine, so grammars loaded earlier stay loaded.
+            recognitionService.LoadGrammar(instructions);
+        }
+
+        /// <summary>
+        /// An event handler, so it is async void. Listeners are awaited one after another in the
+        /// order they were added.
+        /// </summary>
+        private async void OnSpeechRecognized(object sender, SpeechRecognizedEventArgs e)
+        {
+            foreach (var listener in listeners)
+            {
+                await listener.PhraseRecognized(e.Result.Text);
+            }
+        }
+    }
+}
