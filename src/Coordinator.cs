@@ -16,14 +16,16 @@ namespace VoiceAssistant.Server
     public class Coordinator : IWebSocketServerListener<Bag>, ISpeechToTextListener
     {
         private readonly WebSocketServer<Bag> server;
+        private readonly SpeechToTextService speechToText;
 
         /// <summary>
         /// Only the first connected client gets recognized phrases, so the server is needed to
-        /// reach its client list.
+        /// reach its client list. A client's commands become the recognizer's grammar.
         /// </summary>
-        public Coordinator(WebSocketServer<Bag> server)
+        public Coordinator(WebSocketServer<Bag> server, SpeechToTextService speechToText)
         {
             this.server = server;
+            this.speechToText = speechToText;
         }
 
         /// <summary>
@@ -33,6 +35,7 @@ namespace VoiceAssistant.Server
         public void ClientConnected(WebSocketClient<Bag> client)
         {
             client.Bag = new Bag();
+            server.Send(client, new CommandsNeededMessage());
         }
 
         public void ClientDisconnected(WebSocketClient<Bag> client)
@@ -50,6 +53,7 @@ namespace VoiceAssistant.Server
 
                     var setMessage = JSON.Deserialize<SetCommandsMessage>(message);
                     client.Bag.Commands = setMessage.Commands;
+                    speechToText.ReloadPhrases(setMessage.Commands);
                     break;
 
                 default:

@@ -13,9 +13,8 @@ namespace VoiceAssistant.Server
             // each phrase is logged before it is sent.
             var loggerSpeechListener = new LoggerSpeechToTextListener();
             var webSocketServer = new WebSocketServer<Bag>("127.0.0.1", 4275);
-            var coordinator = new Coordinator(webSocketServer);
-
             var speechToText = new SpeechToTextService();
+            var coordinator = new Coordinator(webSocketServer, speechToText);
 
             webSocketServer.AddListener(coordinator);
 

@@ -21,12 +21,11 @@ namespace VoiceAssistant.Server.SpeechToText
         }
 
         /// <summary>
-        /// LoadGrammar takes the grammar built by ReloadPhrases, so that must run before Start.
+        /// Starts with no grammar: grammars are loaded by ReloadPhrases, before or after Start.
         /// </summary>
         public void Start()
         {
             recognitionService.SetInputToDefaultAudioDevice();
-            recognitionService.LoadGrammar(instructions);
             recognitionService.RecognizeAsync(RecognizeMode.Multiple);
         }
 
