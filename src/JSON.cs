@@ -15,16 +15,24 @@ namespace VoiceAssistant.Server
         }
 
         /// <summary>
-        /// Returns null when the root has no such property. GetString throws if the property is not
-        /// a JSON string.
+        /// Returns null when the bytes are not a JSON object, or its root has no such property or
+        /// one that is not a JSON string.
         /// </summary>
         public static string ReadRootProperty (byte[] bytes, string propertyName)
         {
-            var doc = JsonDocument.Parse(bytes);
-            var root = doc.RootElement;
-            
-            if (root.TryGetProperty(propertyName, out var prop))
-                return prop.GetString();
+            try
+            {
+                using (var doc = JsonDocument.Parse(bytes))
+                {
+                    var root = doc.RootElement;
+
+                    if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty(propertyName, out var prop) && prop.ValueKind == JsonValueKind.String)
+                        return prop.GetString();
+                }
+            }
+            catch (JsonException)
+            {
+            }
 
             return null;
         }

@@ -23,6 +23,8 @@ namespace VoiceAssistant.Server.Tests
                 var client = await program.Connect();
                 await Send(client, "{\"Name\":\"UnknownMessage\",\"Commands\":[\"darkness\"]}");
                 await Send(client, "{\"Commands\":[\"darkness\"]}");
+                await Send(client, "{\"Name\":5}");
+                await Send(client, "darkness");
                 await Send(client, SetCommands("lights"));
 
                 Assert.Equal(Recognized("lights"), await program.HeardBy(Receive(client), "lights"));
