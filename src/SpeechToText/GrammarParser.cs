@@ -28,7 +28,7 @@ namespace VoiceAssistant.Server.SpeechToText
                 Console.WriteLine($"\n[DEBUG] Parsing phrase: \"{phrase}\"");
 
                 // Split phrase
-                var words = phrase.Split(' ');
+                var words = phrase.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
                 string currentGroup = String.Empty;
 
@@ -79,9 +79,10 @@ namespace VoiceAssistant.Server.SpeechToText
 
                     if (string.IsNullOrEmpty(currentGroup))
                     {
-                        // The first plain word of a phrase becomes a key with an empty list, and
-                        // later words attach to it.
-                        tree[word] = new List<string>();
+                        // The first plain word of a phrase becomes a key, with an empty list when it
+                        // is new, and later words attach to it.
+                        if (!tree.ContainsKey(word))
+                            tree[word] = new List<string>();
                         currentGroup = word;
                         continue;
                     }
@@ -101,21 +102,26 @@ namespace VoiceAssistant.Server.SpeechToText
         public static Grammar Parse (string[] phrases)
         {
             var grammarBuilder = new GrammarBuilder();
+            var commands = new Choices();
             var tree = CreateTree(phrases);
 
-            // Keys with no alternatives become fixed words and are appended first. Each non-empty
-            // list then follows as one Choices, in dictionary order.
+            // Each key is one command: its word, or any one option of a group such as "red|blue",
+            // followed by one of its alternatives when it has any. A phrase is heard when it is any
+            // one command.
             foreach (var element in tree.Where(e => e.Value.Count == 0).Select(e => e.Key))
             {
-                grammarBuilder.Append(element);
+                commands.Add(element.Split('|'));
             }
 
             foreach (var element in tree.Where(e => e.Value.Count > 0))
             {
                 var choices = new Choices(element.Value.ToArray());
-                grammarBuilder.Append(choices);
+                var command = new GrammarBuilder(new Choices(element.Key.Split('|')));
+                command.Append(choices);
+                commands.Add(command);
             }
 
+            grammarBuilder.Append(commands);
             return new Grammar(grammarBuilder);
         }
     }

@@ -134,24 +134,41 @@ namespace System.Speech.Recognition
     {
         internal readonly List<string> Parts = new List<string>();
 
-        public void Append(string phrase)
+        public GrammarBuilder()
         {
-            Parts.Add(Grammar.Pattern(phrase));
+        }
+
+        public GrammarBuilder(Choices alternatives)
+        {
+            Append(alternatives);
         }
 
         public void Append(Choices alternatives)
         {
-            Parts.Add("(?:" + string.Join("|", alternatives.Alternatives.Select(Grammar.Pattern)) + ")");
+            Parts.Add("(?:" + string.Join("|", alternatives.Alternatives) + ")");
         }
     }
 
+    /// <summary>
+    /// Holds each alternative as a pattern: a string by its words, a GrammarBuilder by its parts.
+    /// </summary>
     public class Choices
     {
-        internal readonly string[] Alternatives;
+        internal readonly List<string> Alternatives = new List<string>();
 
         public Choices(params string[] alternatives)
         {
-            Alternatives = alternatives;
+            Add(alternatives);
+        }
+
+        public void Add(params string[] alternatives)
+        {
+            Alternatives.AddRange(alternatives.Select(Grammar.Pattern));
+        }
+
+        public void Add(params GrammarBuilder[] alternatives)
+        {
+            Alternatives.AddRange(alternatives.Select(b => string.Concat(b.Parts)));
         }
     }
 }

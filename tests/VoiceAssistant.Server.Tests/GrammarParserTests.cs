@@ -20,9 +20,9 @@ namespace VoiceAssistant.Server.Tests
             Assert.Equal(new[] { "turn" }, closed.Keys);
             Assert.Empty(closed["turn"]);
 
-            var keyed = GrammarParser.CreateTree(new[] { "lights", "dim lights now" });
+            var keyed = GrammarParser.CreateTree(new[] { "lights", "dim lights now", "dim lamp" });
             Assert.Empty(keyed["lights"]);
-            Assert.Equal(new List<string> { "now" }, keyed["dim"]);
+            Assert.Equal(new List<string> { "now", "lamp" }, keyed["dim"]);
         }
     }
 }

@@ -25,13 +25,18 @@ namespace VoiceAssistant.Server.Tests
                 await Send(client, "{\"Commands\":[\"darkness\"]}");
                 await Send(client, "{\"Name\":5}");
                 await Send(client, "darkness");
-                await Send(client, SetCommands("lights"));
+                await Send(client, SetCommands("lights", "open door", "open window", "{color:red|blue}"));
 
-                Assert.Equal(Recognized("lights"), await program.HeardBy(Receive(client), "lights"));
-                program.WaitForOutput("[Listener] lights");
+                Assert.Equal(Recognized("open door"), await program.HeardBy(Receive(client), "open door"));
+                program.WaitForOutput("[Listener] open door");
 
+                // Lines said again by HeardBy are heard before these, so the log shows the heard
+                // ones right after the last "open door".
+                program.Hear("door");
                 program.Hear("darkness");
-                Assert.Equal(Recognized("lights"), await program.HeardBy(Receive(client), "lights"));
+                program.Hear("blue");
+                program.Hear("lights");
+                program.WaitForOutput(string.Join(Environment.NewLine, "[Listener] open door", "[Listener] blue", "[Listener] lights"));
             }
         }
 
@@ -71,9 +76,9 @@ namespace VoiceAssistant.Server.Tests
             }
         }
 
-        private static string SetCommands(string command)
+        private static string SetCommands(params string[] commands)
         {
-            return "{\"Name\":\"SetCommandsMessage\",\"Commands\":[\"" + command + "\"]}";
+            return "{\"Name\":\"SetCommandsMessage\",\"Commands\":[\"" + string.Join("\",\"", commands) + "\"]}";
         }
 
         private static string Recognized(string command)
