@@ -31,8 +31,11 @@ namespace VoiceAssistant.Server.SpeechToText
 
         public void ReloadPhrases (string[] phrases)
         {
+            // The grammar loaded before is unloaded, so only the latest phrases are heard.
+            if (instructions != null)
+                recognitionService.UnloadGrammar(instructions);
+
             instructions = GrammarParser.Parse(phrases);
-            // LoadGrammar adds a grammar to the engine, so grammars loaded earlier stay loaded.
             recognitionService.LoadGrammar(instructions);
         }
 

@@ -39,6 +39,14 @@ namespace System.Speech.Recognition
             }
         }
 
+        public void UnloadGrammar(Grammar grammar)
+        {
+            lock (grammars)
+            {
+                grammars.Remove(grammar);
+            }
+        }
+
         /// <summary>
         /// Listens in the background, line after line, until the process ends.
         /// </summary>

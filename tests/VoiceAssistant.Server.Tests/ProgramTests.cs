@@ -21,10 +21,6 @@ namespace VoiceAssistant.Server.Tests
             using (var program = new RunningProgram())
             {
                 var client = await program.Connect();
-                await Send(client, "{\"Name\":\"UnknownMessage\",\"Commands\":[\"darkness\"]}");
-                await Send(client, "{\"Commands\":[\"darkness\"]}");
-                await Send(client, "{\"Name\":5}");
-                await Send(client, "darkness");
                 await Send(client, SetCommands("lights", "open door", "open window", "{color:red|blue}"));
 
                 Assert.Equal(Recognized("open door"), await program.HeardBy(Receive(client), "open door"));
@@ -33,7 +29,6 @@ namespace VoiceAssistant.Server.Tests
                 // Lines said again by HeardBy are heard before these, so the log shows the heard
                 // ones right after the last "open door".
                 program.Hear("door");
-                program.Hear("darkness");
                 program.Hear("blue");
                 program.Hear("lights");
                 program.WaitForOutput(string.Join(Environment.NewLine, "[Listener] open door", "[Listener] blue", "[Listener] lights"));
@@ -47,28 +42,36 @@ namespace VoiceAssistant.Server.Tests
             {
                 var first = await program.Connect();
                 var second = await program.Connect();
-                await Send(first, SetCommands("lights"));
                 await Send(second, SetCommands("music"));
                 var secondGets = Receive(second);
 
                 Assert.Equal(Recognized("music"), await program.HeardBy(Receive(first), "music"));
                 await first.CloseAsync(WebSocketCloseStatus.NormalClosure, null, Timeout());
 
-                Assert.Equal(Recognized("lights"), await program.HeardBy(secondGets, "lights"));
+                Assert.Equal(Recognized("music"), await program.HeardBy(secondGets, "music"));
             }
         }
 
         [Fact]
-        public async Task APhraseWithNoClientIsDroppedAndEnterQuits()
+        public async Task OnlyTheLatestCommandsAreHeardAndAPhraseWithNoClientIsDroppedAndEnterQuits()
         {
             using (var program = new RunningProgram())
             {
                 var client = await program.Connect();
                 await Send(client, SetCommands("lights"));
+                await Send(client, SetCommands("music"));
+                await Send(client, "{\"Name\":\"UnknownMessage\",\"Commands\":[\"darkness\"]}");
+                await Send(client, "{\"Commands\":[\"darkness\"]}");
+                await Send(client, "{\"Name\":5}");
+                await Send(client, "darkness");
+                // The server answers the close after the messages before it, so they are handled.
                 await client.CloseAsync(WebSocketCloseStatus.NormalClosure, null, Timeout());
 
+                program.Hear("music");
                 program.Hear("lights");
-                program.WaitForOutput("[Listener] lights");
+                program.Hear("darkness");
+                program.Hear("music");
+                program.WaitForOutput("[Listener] music" + Environment.NewLine + "[Listener] music");
 
                 // Time for a failed send to bring the program down before Enter is pressed.
                 Thread.Sleep(500);
