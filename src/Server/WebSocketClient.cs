@@ -14,7 +14,7 @@ namespace VoiceAssistant.Server.Server
         /// <summary>
         /// The IpPort string is the key used to find this client and to send to it.
         /// </summary>
-        public string Ip => connectionInfo.IpPort;
+        public string IpPort => connectionInfo.IpPort;
         public TBag Bag { get; set; }
     }
 }

@@ -32,7 +32,7 @@ namespace VoiceAssistant.Server.Server
         {
             var json = JSON.Serialize(data);
             // SendAsync is not awaited, so the returned task completes before the send finishes.
-            watsonWebSocket.SendAsync(client.Ip, json);
+            watsonWebSocket.SendAsync(client.IpPort, json);
             return Task.CompletedTask;
         }
 
@@ -55,7 +55,7 @@ namespace VoiceAssistant.Server.Server
         private void OnClientDisconnected(object sender, ClientDisconnectedEventArgs e)
         {
             // Disconnects from unknown IpPorts are ignored and listeners are not told.
-            var assistantClient = clients.Find(c => c.Ip == e.IpPort);
+            var assistantClient = clients.Find(c => c.IpPort == e.IpPort);
             if (assistantClient == null)
                 return;
 
@@ -76,7 +76,7 @@ namespace VoiceAssistant.Server.Server
             var messageName = JSON.ReadRootProperty(data, "Name");
 
             // If no client matches the IpPort, the listeners get null for the client.
-            var assistantClient = clients.Find(c => c.Ip == client);
+            var assistantClient = clients.Find(c => c.IpPort == client);
 
             foreach (var listener in listeners)
             {
