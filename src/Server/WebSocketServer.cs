@@ -69,14 +69,13 @@ namespace VoiceAssistant.Server.Server
 
         private async void OnMessageReceived(object sender, MessageReceivedEventArgs e)
         {
-            var client = e.IpPort;
             var data = e.Data.Array;
             // Each message is parsed twice: here for its Name, and later by the listener for its
             // body.
             var messageName = JSON.ReadRootProperty(data, "Name");
 
             // If no client matches the IpPort, the listeners get null for the client.
-            var assistantClient = clients.Find(c => c.IpPort == client);
+            var assistantClient = clients.Find(c => c.IpPort == e.IpPort);
 
             foreach (var listener in listeners)
             {

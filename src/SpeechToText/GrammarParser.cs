@@ -41,9 +41,7 @@ namespace VoiceAssistant.Server.SpeechToText
                     if (isStartOfGroup)
                     {
                         Console.WriteLine($"[DEBUG] Group start.");
-                        var groupStatus = Regex.IsMatch(word, regexPattern);
-
-                        if (!groupStatus)
+                        if (!Regex.IsMatch(word, regexPattern))
                         {
                             Console.WriteLine($"[DEBUG] Invalid group regex.");
                             // A malformed group ends parsing of the whole phrase. Earlier words
@@ -87,8 +85,7 @@ namespace VoiceAssistant.Server.SpeechToText
                         continue;
                     }
 
-                    var exists = tree.ContainsKey(word);
-                    if (!exists) tree[currentGroup].Add(word);
+                    if (!tree.ContainsKey(word)) tree[currentGroup].Add(word);
 
                     // The group is reset after the last word, so the next phrase starts a new key.
                     if (i == words.Length - 1)
